@@ -200,14 +200,16 @@ namespace UnityEngine
 
         public static string TextField(string text, params GUILayoutOption[] options)
         {
-            return Control("text: " + text) ? Event.current.input : text;
+            // A click alone leaves the text as it is.
+            string given = Control("text: " + text) ? Event.current.input : null;
+            return given ?? text;
         }
 
         public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options)
         {
             if (!Control("slider: " + value.ToString(CultureInfo.InvariantCulture) + "  (" +
                 leftValue.ToString(CultureInfo.InvariantCulture) + " to " +
-                rightValue.ToString(CultureInfo.InvariantCulture) + ")")) return value;
+                rightValue.ToString(CultureInfo.InvariantCulture) + ")") || Event.current.input == null) return value;
             return Mathf.Clamp(float.Parse(Event.current.input, CultureInfo.InvariantCulture), leftValue, rightValue);
         }
 

@@ -102,7 +102,7 @@ namespace Game
                 case "slide":
                     e.type = EventType.MouseUp;
                     e.control = int.Parse(w[1]);
-                    e.input = w.Length > 2 ? w[2] : "";
+                    if (w[0] != "click") e.input = w.Length > 2 ? w[2] : "";
                     break;
                 case "drag":
                     e.type = EventType.MouseDrag;
