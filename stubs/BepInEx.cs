@@ -205,12 +205,7 @@ namespace BepInEx.Configuration
 
         public ConfigEntryBase this[ConfigDefinition key]
         {
-            get
-            {
-                ConfigEntryBase e = Find(key.Section, key.Key);
-                if (e == null) throw new KeyNotFoundException(key.Section + " / " + key.Key);
-                return e;
-            }
+            get { return Find(key.Section, key.Key); }
         }
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)

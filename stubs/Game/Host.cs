@@ -22,7 +22,7 @@ namespace Game
 {
     public class Host
     {
-        public const string Commands =
+        private const string Commands =
             "commands: key <KeyCode>, click <n>, text <n> <text>, slide <n> <value>, drag <dx> <dy>, quit";
 
         private readonly List<BaseUnityPlugin> plugins = new List<BaseUnityPlugin>();
@@ -116,7 +116,7 @@ namespace Game
             return Print();
         }
 
-        public string Print()
+        private string Print()
         {
             StringBuilder sb = new StringBuilder();
             foreach (string line in GUILayout.Drawn) sb.AppendLine(line);
