@@ -46,6 +46,8 @@ namespace PikuConfigurator
         /// value.
         /// </summary>
         private readonly Dictionary<string, string> buffers = new Dictionary<string, string>();
+        // The value each buffer was typed over, which tells when text that does not parse yet is stale.
+        private readonly Dictionary<string, object> bufferValues = new Dictionary<string, object>();
 
         private ConfigEntry<KeyCode> openKey;
         private ConfigEntry<string> extraGuids;
@@ -591,14 +593,15 @@ namespace PikuConfigurator
 
             string id2 = Fmt(v);
             string buf;
-            // A stored buffer is kept only while it parses to the current value; if the value
-            // changed elsewhere or the text no longer parses, the box falls back to the formatted
-            // value, for example value 0.5 keeps the buffer "0.50" but drops "abc".
+            // A stored buffer is kept only while the value has not changed elsewhere: text that
+            // parses must give the current value, and text that does not yet, such as "-" or "",
+            // the value it was typed over. For example value 0.5 keeps "0.50" but drops "0.7".
             if (!buffers.TryGetValue(id, out buf)) buf = id2;
             else
             {
                 object got;
-                if (!TryParse(t, buf, out got) || !object.Equals(got, v))
+                if (!TryParse(t, buf, out got)) got = bufferValues[id];
+                if (!object.Equals(got, v))
                 {
                     buf = id2;
                     buffers.Remove(id);
@@ -608,6 +611,7 @@ namespace PikuConfigurator
             if (ns != buf)
             {
                 buffers[id] = ns;
+                bufferValues[id] = v;
                 object parsed;
                 // Only text that parses becomes a new value; any other text is kept in the buffer
                 // and the old value is returned.

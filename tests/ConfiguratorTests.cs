@@ -150,9 +150,12 @@ public class ConfiguratorTests : IDisposable
         OpenPage("Hat Shop");
         Do("text " + Control("General / Discount", "text:") + " abc");
         Do("text " + Control("General / Gold", "text:") + " 7.25");
+        // Text that does not parse yet stays in the box while a number is typed.
+        Assert.Contains("text: -", Do("text " + Control("General / Gold", "text:") + " -"));
+        Do("text " + Control("General / Gold", "text:") + " -2");
         string cfg = Cfg("modauthor.pikuniku.hatshop");
         Assert.Contains("Discount = 0.25", cfg);
-        Assert.Contains("Gold = 7.25", cfg);
+        Assert.Contains("Gold = -2", cfg);
     }
 
     [Fact]
