@@ -291,12 +291,12 @@ namespace PikuConfigurator
                     // Exactly four comma-separated parts are required; "1,0,0" or "1,0,0,1,0" is
                     // rejected.
                     if (p.Length != 4) return false;
-                    float r, g2, b2, a;
+                    float r, g, b, a;
                     if (!float.TryParse(p[0], NumberStyles.Float, Inv, out r)) return false;
-                    if (!float.TryParse(p[1], NumberStyles.Float, Inv, out g2)) return false;
-                    if (!float.TryParse(p[2], NumberStyles.Float, Inv, out b2)) return false;
+                    if (!float.TryParse(p[1], NumberStyles.Float, Inv, out g)) return false;
+                    if (!float.TryParse(p[2], NumberStyles.Float, Inv, out b)) return false;
                     if (!float.TryParse(p[3], NumberStyles.Float, Inv, out a)) return false;
-                    v = new Color(r, g2, b2, a);
+                    v = new Color(r, g, b, a);
                     return true;
                 }
                 if (t.IsEnum)
@@ -591,19 +591,19 @@ namespace PikuConfigurator
                 return t == typeof(double) ? (object)(double)sv : (object)sv;
             }
 
-            string id2 = Fmt(v);
+            string formatted = Fmt(v);
             string buf;
             // A stored buffer is kept only while the value has not changed elsewhere: text that
             // parses must give the current value, and text that does not yet, such as "-" or "",
             // the value it was typed over. For example value 0.5 keeps "0.50" but drops "0.7".
-            if (!buffers.TryGetValue(id, out buf)) buf = id2;
+            if (!buffers.TryGetValue(id, out buf)) buf = formatted;
             else
             {
                 object got;
                 if (!TryParse(t, buf, out got)) got = bufferValues[id];
                 if (!object.Equals(got, v))
                 {
-                    buf = id2;
+                    buf = formatted;
                     buffers.Remove(id);
                 }
             }
