@@ -554,7 +554,7 @@ namespace PikuConfigurator
                 string s = GUILayout.TextField((string)v ?? "");
                 // A null string shown as an empty box is returned as null while the box stays
                 // empty, so the caller sees no change and writes nothing.
-                return (v == null && s.Length == 0) ? (object)v : s;
+                return (v == null && s.Length == 0) ? v : s;
             }
 
             if (t == typeof(Color)) return DrawColor((Color)v);
@@ -583,7 +583,7 @@ namespace PikuConfigurator
                     int iv = Mathf.RoundToInt(sv);
                     // The slider position is rounded for int settings, for example 3.6 becomes 4,
                     // and the old value is returned when rounding gives the same number.
-                    return iv != (int)v ? (object)iv : v;
+                    return iv != (int)v ? iv : v;
                 }
                 // A slider that did not move returns the original value, so a float-to-double
                 // round trip never counts as a change.
